@@ -1,0 +1,105 @@
+// Stand-in camera (see README.md): the PTZ patterns of each media profile.
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Lantedor.DeviceIntegration.Protocol.Onvif;
+
+namespace Lantedor.DeviceIntegration.Stubs
+{
+    /// <summary>
+    /// The PTZ patterns of one media profile, numbered from 1.
+    /// </summary>
+    public sealed class StandInPatterns
+    {
+        public StandInPatterns(int count)
+        {
+            Count = count;
+        }
+
+        public int Count { get; }
+
+        public HashSet<int> Recorded { get; } = new HashSet<int>();
+
+        public int? BeingRecorded { get; set; }
+
+        public int? Running { get; set; }
+    }
+
+    public sealed partial class StandInCamera
+    {
+        /// <summary>
+        /// The PTZ patterns, by media profile token.
+        /// </summary>
+        public Dictionary<string, StandInPatterns> Patterns { get; } = new Dictionary<string, StandInPatterns>();
+
+        internal StandInPatterns PatternsOf(string profileToken, int? patternNumber = null)
+        {
+            if (!Patterns.TryGetValue(profileToken, out StandInPatterns patterns))
+            {
+                throw BadRequest($"The camera has no PTZ patterns for profile {profileToken}.");
+            }
+            if (patternNumber < 1 || patternNumber > patterns.Count)
+            {
+                throw BadRequest($"The camera has no pattern {patternNumber}.");
+            }
+            return patterns;
+        }
+    }
+
+    internal sealed partial class StandInClient : ILantedorPtzPatternsClient
+    {
+        public Task<int> GetNumberOfPatternsAsync(string profileToken)
+        {
+            return Answer("GetNumberOfPatterns", camera => camera.PatternsOf(profileToken).Count);
+        }
+
+        public Task StartPatternRecordingAsync(string profileToken, int patternNumber)
+        {
+            return Answer("StartPatternRecording", camera =>
+            {
+                StandInPatterns patterns = camera.PatternsOf(profileToken, patternNumber);
+                patterns.Running = null;
+                patterns.BeingRecorded = patternNumber;
+            });
+        }
+
+        public Task EndPatternRecordingAsync(string profileToken, int patternNumber)
+        {
+            return Answer("EndPatternRecording", camera =>
+            {
+                StandInPatterns patterns = camera.PatternsOf(profileToken, patternNumber);
+                if (patterns.BeingRecorded != patternNumber)
+                {
+                    throw StandInCamera.BadRequest($"Pattern {patternNumber} is not being recorded.");
+                }
+                patterns.BeingRecorded = null;
+                patterns.Recorded.Add(patternNumber);
+            });
+        }
+
+        public Task RunPatternAsync(string profileToken, int patternNumber)
+        {
+            return Answer("RunPattern", camera =>
+            {
+                StandInPatterns patterns = camera.PatternsOf(profileToken, patternNumber);
+                if (!patterns.Recorded.Contains(patternNumber))
+                {
+                    throw StandInCamera.BadRequest($"Pattern {patternNumber} is not recorded.");
+                }
+                patterns.Running = patternNumber;
+            });
+        }
+
+        public Task ClearPatternAsync(string profileToken, int patternNumber)
+        {
+            return Answer("ClearPattern", camera =>
+            {
+                StandInPatterns patterns = camera.PatternsOf(profileToken, patternNumber);
+                patterns.Recorded.Remove(patternNumber);
+                if (patterns.Running == patternNumber)
+                {
+                    patterns.Running = null;
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,89 @@
+// Stand-in for the maker's SDK (see README.md): connection and transport settings shared by protocols.
+using System;
+
+namespace Lantedor.DeviceIntegration.Protocol.Common
+{
+    /// <summary>
+    /// Where a device is and how to log on to it.
+    /// </summary>
+    public sealed class ConnectionParameters
+    {
+        public ConnectionParameters(string address, string userName = null, string password = null)
+        {
+            Guard.ArgumentNotNullOrEmptyString(address, nameof(address));
+
+            Address = address;
+            UserName = userName;
+            Password = password;
+        }
+
+        /// <summary>
+        /// The device's host name or address.
+        /// </summary>
+        public string Address { get; }
+
+        public string UserName { get; }
+
+        public string Password { get; }
+    }
+
+    /// <summary>
+    /// Date and time helpers.
+    /// </summary>
+    public static class DateTimeExtensions
+    {
+        /// <summary>
+        /// Drops the part below one second, keeping the kind.
+        /// </summary>
+        public static DateTime TrimMilliseconds(this DateTime dateTime)
+        {
+            return new DateTime(dateTime.Ticks - (dateTime.Ticks % TimeSpan.TicksPerSecond), dateTime.Kind);
+        }
+    }
+}
+
+namespace Lantedor.DeviceIntegration.Protocol.Common.Configuration
+{
+    /// <summary>
+    /// HTTP client settings.
+    /// </summary>
+    public sealed class HttpClientConfiguration
+    {
+    }
+
+    /// <summary>
+    /// Session settings.
+    /// </summary>
+    public sealed class SessionConfiguration
+    {
+    }
+
+    /// <summary>
+    /// Local network binding settings.
+    /// </summary>
+    public sealed class NetworkBindingConfiguration
+    {
+    }
+
+    /// <summary>
+    /// Settings of the connections to one device.
+    /// </summary>
+    public sealed class ServicePointConfiguration
+    {
+        public int ConnectionLimit { get; private set; } = 2;
+
+        public bool Expect100Continue { get; private set; } = true;
+
+        public ServicePointConfiguration WithConnectionLimit(int connectionLimit)
+        {
+            ConnectionLimit = connectionLimit;
+            return this;
+        }
+
+        public ServicePointConfiguration WithExpect100Continue(bool expect100Continue)
+        {
+            Expect100Continue = expect100Continue;
+            return this;
+        }
+    }
+}
