@@ -69,11 +69,14 @@ namespace Lantedor.DeviceIntegration.Stubs
         {
             return Answer("GetStreamUri", camera =>
             {
-                if (!s_media2Protocols.Contains(protocol))
+                // A camera that streams securely also takes the secure transport names here.
+                bool isSecure = Enum.GetNames(typeof(LantedorTransportProtocol)).Contains(protocol);
+                if (!isSecure && !s_media2Protocols.Contains(protocol))
                 {
                     throw StandInCamera.BadRequest($"Unknown stream protocol {protocol}.");
                 }
-                return camera.StreamUri(profileToken, $"protocol={protocol}", protocol == "RtspOverHttp");
+                string uri = camera.StreamUri(profileToken, $"protocol={protocol}", protocol == "RtspOverHttp");
+                return isSecure ? uri.Replace("rtsp://", "rtsps://") : uri;
             });
         }
 
@@ -91,11 +94,11 @@ namespace Lantedor.DeviceIntegration.Stubs
 
         private static string SecureTransport(string connectionType)
         {
-            if (!Enum.TryParse(connectionType, out LantedorTransportProtocol transport))
+            if (!Enum.GetNames(typeof(LantedorTransportProtocol)).Contains(connectionType))
             {
                 throw StandInCamera.BadRequest($"Unknown secure transport {connectionType}.");
             }
-            return transport.ToString();
+            return connectionType;
         }
     }
 }
