@@ -12,6 +12,10 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
     {
         private readonly IOnvifClientFactory m_clientFactory;
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="AuthenticationSchemeAcquirer"/> class.
+        /// </summary>
+        /// <param name="clientFactory">The ONVIF client factory.</param>
         public AuthenticationSchemeAcquirer(IOnvifClientFactory clientFactory)
         {
             Guard.ArgumentNotNull(clientFactory, nameof(clientFactory));

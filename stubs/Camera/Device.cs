@@ -8,6 +8,9 @@ namespace Lantedor.DeviceIntegration.Stubs
 {
     public sealed partial class StandInCamera
     {
+        /// <summary>
+        /// Whether the camera takes its NTP servers from DHCP.
+        /// </summary>
         public bool NtpFromDhcp { get; set; }
 
         /// <summary>
@@ -15,12 +18,24 @@ namespace Lantedor.DeviceIntegration.Stubs
         /// </summary>
         public NetworkHost[] NtpManual { get; set; }
 
+        /// <summary>
+        /// How the camera sets its clock.
+        /// </summary>
         public SetDateTimeType DateTimeType { get; set; } = SetDateTimeType.Manual;
 
+        /// <summary>
+        /// Whether the camera's clock keeps daylight savings.
+        /// </summary>
         public bool DaylightSavings { get; set; }
 
+        /// <summary>
+        /// The IPv4 default gateways.
+        /// </summary>
         public List<string> Ipv4Gateways { get; } = new List<string>();
 
+        /// <summary>
+        /// The IPv6 default gateways.
+        /// </summary>
         public List<string> Ipv6Gateways { get; } = new List<string>();
 
         /// <summary>
@@ -28,8 +43,14 @@ namespace Lantedor.DeviceIntegration.Stubs
         /// </summary>
         public int? MaximumIpv6Gateways { get; set; }
 
+        /// <summary>
+        /// Whether the camera offers HTTP digest authentication.
+        /// </summary>
         public bool OffersHttpDigest { get; set; }
 
+        /// <summary>
+        /// Whether the camera offers WS username token authentication.
+        /// </summary>
         public bool OffersUsernameToken { get; set; } = true;
     }
 

@@ -10,17 +10,32 @@ namespace Lantedor.DeviceIntegration.Stubs
     /// </summary>
     public sealed class StandInPatterns
     {
+        /// <summary>
+        /// Patterns 1 to <paramref name="count"/>, none recorded.
+        /// </summary>
         public StandInPatterns(int count)
         {
             Count = count;
         }
 
+        /// <summary>
+        /// The number of patterns the profile offers.
+        /// </summary>
         public int Count { get; }
 
+        /// <summary>
+        /// The numbers of the recorded patterns.
+        /// </summary>
         public HashSet<int> Recorded { get; } = new HashSet<int>();
 
+        /// <summary>
+        /// The number of the pattern being recorded, if any.
+        /// </summary>
         public int? BeingRecorded { get; set; }
 
+        /// <summary>
+        /// The number of the pattern running, if any.
+        /// </summary>
         public int? Running { get; set; }
     }
 
@@ -95,6 +110,10 @@ namespace Lantedor.DeviceIntegration.Stubs
             {
                 StandInPatterns patterns = camera.PatternsOf(profileToken, patternNumber);
                 patterns.Recorded.Remove(patternNumber);
+                if (patterns.BeingRecorded == patternNumber)
+                {
+                    patterns.BeingRecorded = null;
+                }
                 if (patterns.Running == patternNumber)
                 {
                     patterns.Running = null;
