@@ -69,7 +69,7 @@ namespace Lantedor.DeviceIntegration.Stubs
                 {
                     return new ConfigOptions[0];
                 }
-                var options = new MotionRegionConfigOptions { DisarmSupport = true, PolygonSupport = true, PolygonLimit = 16, SingleSensitivitySupport = configuration.SingleSensitivitySupport };
+                var options = new MotionRegionConfigOptions { SingleSensitivitySupport = configuration.SingleSensitivitySupport };
                 return new[] { new ConfigOptions { RuleType = ruleType, Any = ToElement(options) } };
             });
         }
