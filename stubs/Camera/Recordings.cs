@@ -17,6 +17,9 @@ namespace Lantedor.DeviceIntegration.Stubs
     /// </summary>
     public sealed class StandInRecording
     {
+        /// <summary>
+        /// A recording of <paramref name="profileToken"/> with the given tracks and no span yet.
+        /// </summary>
         public StandInRecording(string token, string profileToken, params string[] tracks)
         {
             Token = token;
@@ -24,12 +27,24 @@ namespace Lantedor.DeviceIntegration.Stubs
             Tracks = tracks.ToList();
         }
 
+        /// <summary>
+        /// The recording token.
+        /// </summary>
         public string Token { get; }
 
+        /// <summary>
+        /// The media profile that the recording records; the event search filters on it.
+        /// </summary>
         public string ProfileToken { get; }
 
+        /// <summary>
+        /// The track tokens; each recorded span is recorded on every track.
+        /// </summary>
         public List<string> Tracks { get; }
 
+        /// <summary>
+        /// The recorded spans in UTC; a null end means the span is still being recorded.
+        /// </summary>
         public List<(DateTime Start, DateTime? End)> Spans { get; } = new List<(DateTime Start, DateTime? End)>();
     }
 
@@ -39,6 +54,9 @@ namespace Lantedor.DeviceIntegration.Stubs
 
         private int m_searchCount;
 
+        /// <summary>
+        /// The recordings, from which the summary, the searches and the replay addresses are computed.
+        /// </summary>
         public List<StandInRecording> Recordings { get; } = new List<StandInRecording>();
 
         internal StandInRecording Recording(string recordingToken)
