@@ -22,6 +22,8 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
 
         private readonly NetworkBindingConfiguration m_networkBindingConfiguration;
 
+        private readonly DriverConfiguration m_driverConfiguration;
+
         /// <summary>
         /// This attribute is intended to be used only for testing purpose.
         /// </summary>
@@ -40,6 +42,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
             m_servicePointConfiguration = driverConfiguration.ServicePointConfiguration;
             m_httpClientConfiguration = driverConfiguration.HttpClientConfiguration;
             m_networkBindingConfiguration = driverConfiguration.NetworkBindingConfiguration;
+            m_driverConfiguration = driverConfiguration;
         }
 
         /// <summary>
@@ -162,10 +165,10 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
         {
             containerBuilder.RegisterType<XmlInjector>().As<IXmlInjector>().InstancePerLifetimeScope();
 
-            // DriverConfiguration is registered here as a type, not as the instance given to the
-            // constructor; only the three configuration objects below are shared instances.
+            // The DriverConfiguration given to the constructor is shared, so features read the
+            // settings loaded at start-up.
             containerBuilder.RegisterType<UnitConfiguration>().InstancePerLifetimeScope();
-            containerBuilder.RegisterType<DriverConfiguration>().InstancePerLifetimeScope();
+            containerBuilder.RegisterInstance(m_driverConfiguration);
             // The network binding configuration is not registered, so it only reaches the protocol
             // through the constructor call above.
             containerBuilder.RegisterInstance(m_httpClientConfiguration);

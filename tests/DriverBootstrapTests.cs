@@ -32,20 +32,31 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
             }
         }
 
-        [Fact]
-        public void ReadsTheConfigurationFileOfTheCurrentFolder()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task ReadsTheConfigurationFileOfTheCurrentFolder(bool hasFile)
         {
-            Assert.False(YamlConfigurationProvider.GetConfiguration<DriverConfiguration>().IsOnvifConformantMode);
-            File.WriteAllText("OnvifDriverConfiguration.yml", "IsOnvifConformantMode: true\n");
+            var (camera, parameters) = Harness.NewCamera();
+            if (hasFile)
+            {
+                File.WriteAllText("OnvifDriverConfiguration.yml", "IsOnvifConformantMode: true\n");
+            }
             try
             {
-                Assert.True(YamlConfigurationProvider.GetConfiguration<DriverConfiguration>().IsOnvifConformantMode);
-                new DriverBootstrap().Dispose();
+                using (IFeatureFactory factory = Harness.Connect(parameters))
+                {
+                    var inquirer = await factory.Create<IRecordingSequenceInquirer>(Harness.VideoSource("source1"));
+                    Assert.Empty(await inquirer.InquireAsync(DateTime.UtcNow.AddHours(-1), DateTime.UtcNow, CancellationToken.None));
+                }
             }
             finally
             {
                 File.Delete("OnvifDriverConfiguration.yml");
             }
+
+            // In conformant mode the driver logs the camera's recordings before searching them.
+            Assert.Equal(hasFile, camera.Requests.Contains("FindRecordings"));
         }
 
         [Fact]
