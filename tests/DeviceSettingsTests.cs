@@ -22,13 +22,13 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
         public async Task WritesTheTimeServersFirstAndSwitchesTheClockToNtp()
         {
             var (camera, parameters) = Harness.NewCamera();
-            camera.NtpManual = new[] { Ipv4("10.0.0.2"), Dns("time.example"), Ipv4("10.0.0.3") };
+            camera.NtpManual = new[] { Ipv4("127.0.0.2"), Dns("time.example"), Ipv4("127.0.0.3") };
             camera.DaylightSavings = true;
 
             var configurator = await Harness.Connect(parameters).CreateAsync<ITimeServerConfigurator>(CancellationToken.None);
-            await configurator.ConfigureAsync(new TimeServerConfiguration(TimeServerProtocol.Ntp, new[] { "10.0.0.1", "10.0.0.2" }, false, 3), CancellationToken.None);
+            await configurator.ConfigureAsync(new TimeServerConfiguration(TimeServerProtocol.Ntp, new[] { "127.0.0.1", "127.0.0.2" }, false, 3), CancellationToken.None);
 
-            Assert.Equal(new[] { Ipv4("10.0.0.1"), Ipv4("10.0.0.2"), Dns("time.example") }, camera.NtpManual);
+            Assert.Equal(new[] { Ipv4("127.0.0.1"), Ipv4("127.0.0.2"), Dns("time.example") }, camera.NtpManual);
             Assert.Equal(SetDateTimeType.NTP, camera.DateTimeType);
             Assert.True(camera.DaylightSavings);
         }
@@ -40,7 +40,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
 
             var configurator = await Harness.Connect(parameters).CreateAsync<ITimeServerConfigurator>(CancellationToken.None);
 
-            await Assert.ThrowsAsync<DriverException>(() => configurator.ConfigureAsync(new TimeServerConfiguration(TimeServerProtocol.Sntp, new[] { "10.0.0.1" }, false, 3), CancellationToken.None));
+            await Assert.ThrowsAsync<DriverException>(() => configurator.ConfigureAsync(new TimeServerConfiguration(TimeServerProtocol.Sntp, new[] { "127.0.0.1" }, false, 3), CancellationToken.None));
             Assert.Empty(camera.Requests);
         }
 
@@ -50,23 +50,23 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
         public async Task WritesOnlyWhatTheCameraLacks(bool fromDhcp, string expectedRequests)
         {
             var (camera, parameters) = Harness.NewCamera();
-            camera.NtpManual = new[] { Ipv4("10.0.0.2"), Ipv4("10.0.0.1") };
+            camera.NtpManual = new[] { Ipv4("127.0.0.2"), Ipv4("127.0.0.1") };
             camera.DateTimeType = SetDateTimeType.NTP;
 
             var configurator = await Harness.Connect(parameters).CreateAsync<ITimeServerConfigurator>(CancellationToken.None);
-            await configurator.ConfigureAsync(new TimeServerConfiguration(TimeServerProtocol.Ntp, new[] { "10.0.0.1" }, fromDhcp, 3), CancellationToken.None);
+            await configurator.ConfigureAsync(new TimeServerConfiguration(TimeServerProtocol.Ntp, new[] { "127.0.0.1" }, fromDhcp, 3), CancellationToken.None);
 
             Assert.Equal(expectedRequests, string.Join(",", camera.Requests));
             Assert.Equal(fromDhcp, camera.NtpFromDhcp);
         }
 
         [Theory]
-        [InlineData(true, "10.0.0.9", new[] { "10.0.0.9" }, new[] { "fe80::1" })]
-        [InlineData(false, "fe80::9", new[] { "10.0.0.1", "10.0.0.2" }, new[] { "fe80::9" })]
+        [InlineData(true, "127.0.0.9", new[] { "127.0.0.9" }, new[] { "fe80::1" })]
+        [InlineData(false, "fe80::9", new[] { "127.0.0.1", "127.0.0.2" }, new[] { "fe80::9" })]
         public async Task ReplacesTheGatewaysOfOneFamily(bool isIpv4, string address, string[] expectedIpv4, string[] expectedIpv6)
         {
             var (camera, parameters) = Harness.NewCamera();
-            camera.Ipv4Gateways.AddRange(new[] { "10.0.0.1", "10.0.0.2" });
+            camera.Ipv4Gateways.AddRange(new[] { "127.0.0.1", "127.0.0.2" });
             camera.Ipv6Gateways.Add("fe80::1");
 
             await ConfigureGatewayAsync(parameters, isIpv4, address);
@@ -77,14 +77,14 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
 
         [Theory]
         [InlineData(true, "fe80::9", false)]
-        [InlineData(false, "10.0.0.9", false)]
-        [InlineData(true, "10.0.0.1", false)]
+        [InlineData(false, "127.0.0.9", false)]
+        [InlineData(true, "127.0.0.1", false)]
         [InlineData(false, "fe80::1", false)]
-        [InlineData(true, "10.0.0.9", true)]
+        [InlineData(true, "127.0.0.9", true)]
         public async Task SendsNoGatewayThatIsInvalidAlreadySetOrUnreadable(bool isIpv4, string address, bool isReadFailing)
         {
             var (camera, parameters) = Harness.NewCamera();
-            camera.Ipv4Gateways.Add("10.0.0.1");
+            camera.Ipv4Gateways.Add("127.0.0.1");
             camera.Ipv6Gateways.Add("fe80::1");
             if (isReadFailing)
             {
@@ -94,7 +94,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
             await ConfigureGatewayAsync(parameters, isIpv4, address);
 
             Assert.DoesNotContain("SetNetworkDefaultGateway", camera.Requests);
-            Assert.Equal(new[] { "10.0.0.1" }, camera.Ipv4Gateways);
+            Assert.Equal(new[] { "127.0.0.1" }, camera.Ipv4Gateways);
             Assert.Equal(new[] { "fe80::1" }, camera.Ipv6Gateways);
         }
 
@@ -105,10 +105,10 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
             camera.MaximumIpv6Gateways = 1;
             camera.Ipv6Gateways.AddRange(new[] { "fe80::1", "fe80::2" });
 
-            await ConfigureGatewayAsync(parameters, true, "10.0.0.9");
+            await ConfigureGatewayAsync(parameters, true, "127.0.0.9");
 
             Assert.Equal("GetNetworkDefaultGateway,SetNetworkDefaultGateway,SetNetworkDefaultGateway", string.Join(",", camera.Requests));
-            Assert.Equal(new[] { "10.0.0.9" }, camera.Ipv4Gateways);
+            Assert.Equal(new[] { "127.0.0.9" }, camera.Ipv4Gateways);
             Assert.Equal(new[] { "fe80::1" }, camera.Ipv6Gateways);
         }
 

@@ -82,9 +82,11 @@ namespace Lantedor.DeviceIntegration.Stubs
 
         public Task<Protocol.Onvif.ServiceReference.Media2.VideoSourceConfiguration[]> GetVideoSourceConfigurationsAsync(string configurationToken, string profileToken)
         {
-            return Answer("GetVideoSourceConfigurations", camera => camera.VideoSourceConfigurations
-                                                                          .Where(configuration => configurationToken == null || configuration.token == configurationToken)
-                                                                          .ToArray());
+            return Answer("GetVideoSourceConfigurations", camera => new[]
+            {
+                camera.VideoSourceConfigurations.FirstOrDefault(configuration => configuration.token == configurationToken)
+                    ?? throw StandInCamera.BadRequest($"The camera has no video source configuration {configurationToken}."),
+            });
         }
 
         public Task<Uri> GetSecureStreamUriAsync(string connectionType, string profileToken)

@@ -76,15 +76,6 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif.Rules
     public class MotionRegionConfigOptions
     {
         [XmlAttribute]
-        public bool DisarmSupport { get; set; }
-
-        [XmlAttribute]
-        public bool PolygonSupport { get; set; }
-
-        [XmlAttribute]
-        public int PolygonLimit { get; set; }
-
-        [XmlAttribute]
         public bool SingleSensitivitySupport { get; set; }
     }
 
