@@ -57,7 +57,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Example
                                                 .WithProfile("profile1", "source1")
                                                 .WithProfile("profile2", "source1");
             camera.OffersRtspOverHttp = true;
-            camera.VideoSourceConfigurations.Add(new VideoSourceConfiguration { token = "source1-config", SourceToken = "source1", Bounds = new IntRectangle { width = 1920, height = 1080 } });
+            camera.VideoSourceConfigurations.Add(new VideoSourceConfiguration { token = "source1-config", Bounds = new IntRectangle { width = 1920, height = 1080 } });
 
             var analytics = new StandInAnalyticsConfiguration();
             analytics.SupportedRules["MotionRegionDetector"] = 4;

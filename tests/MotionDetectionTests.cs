@@ -156,7 +156,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
             var analytics = new StandInAnalyticsConfiguration();
             analytics.SupportedRules["MotionRegionDetector"] = 4;
             camera.AnalyticsConfigurations["analytics1"] = analytics;
-            camera.VideoSourceConfigurations.Add(new VideoSourceConfiguration { token = "source1-config", SourceToken = "source1", Bounds = new IntRectangle { width = 1920, height = 1080 } });
+            camera.VideoSourceConfigurations.Add(new VideoSourceConfiguration { token = "source1-config", Bounds = new IntRectangle { width = 1920, height = 1080 } });
             return (camera, parameters);
         }
 

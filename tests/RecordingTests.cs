@@ -164,7 +164,6 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
         {
             var message = new Message
             {
-                UtcTime = time,
                 Data = new ItemList { SimpleItem = isDataPresent == null ? new ItemListSimpleItem[0] : new[] { new ItemListSimpleItem { Name = "IsDataPresent", Value = isDataPresent } } },
             };
             var document = new XmlDocument();

@@ -70,7 +70,7 @@ namespace Lantedor.DeviceIntegration.Stubs
                     return new ConfigOptions[0];
                 }
                 var options = new MotionRegionConfigOptions { SingleSensitivitySupport = configuration.SingleSensitivitySupport };
-                return new[] { new ConfigOptions { RuleType = ruleType, Any = ToElement(options) } };
+                return new[] { new ConfigOptions { Any = ToElement(options) } };
             });
         }
 

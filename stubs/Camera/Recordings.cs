@@ -107,28 +107,25 @@ namespace Lantedor.DeviceIntegration.Stubs
                     {
                         if (spanStart >= start && spanStart <= end)
                         {
-                            yield return DataEvent(recording, track, spanStart, true, false);
+                            yield return DataEvent(recording, track, spanStart, true);
                         }
                         else if (includeStartState && spanStart < start && (spanEnd == null || spanEnd > start))
                         {
-                            yield return DataEvent(recording, track, start, true, true);
+                            yield return DataEvent(recording, track, start, true);
                         }
                         if (spanEnd >= start && spanEnd <= end)
                         {
-                            yield return DataEvent(recording, track, spanEnd.Value, false, false);
+                            yield return DataEvent(recording, track, spanEnd.Value, false);
                         }
                     }
                 }
             }
         }
 
-        private static FindEventResult DataEvent(StandInRecording recording, string track, DateTime time, bool isDataPresent, bool isStartState)
+        private static FindEventResult DataEvent(StandInRecording recording, string track, DateTime time, bool isDataPresent)
         {
             var message = new Message
             {
-                UtcTime = time,
-                PropertyOperation = isStartState ? "Initialized" : "Changed",
-                Source = new ItemList { SimpleItem = new[] { new ItemListSimpleItem { Name = "RecordingToken", Value = recording.Token } } },
                 Data = new ItemList { SimpleItem = new[] { new ItemListSimpleItem { Name = "IsDataPresent", Value = isDataPresent ? "true" : "false" } } },
             };
             return new FindEventResult
@@ -136,7 +133,6 @@ namespace Lantedor.DeviceIntegration.Stubs
                 RecordingToken = recording.Token,
                 TrackToken = track,
                 Time = time,
-                StartStateEvent = isStartState,
                 Event = new NotificationMessageHolderType { Message = StandInClient.ToElement(message) },
             };
         }

@@ -49,8 +49,6 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Exception
     {
         CommunicationProblem,
         BadRequest,
-        Unauthorized,
-        NotFound,
     }
 
     /// <summary>

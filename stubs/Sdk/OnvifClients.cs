@@ -17,21 +17,12 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
     /// </summary>
     public class OnvifProtocol
     {
+        /// <summary>
+        /// The stand-in camera is reached without HTTP, so the transport settings are not used.
+        /// </summary>
         public OnvifProtocol(HttpClientConfiguration httpClientConfiguration, SessionConfiguration sessionConfiguration, ServicePointConfiguration servicePointConfiguration, NetworkBindingConfiguration networkBindingConfiguration)
         {
-            HttpClientConfiguration = httpClientConfiguration;
-            SessionConfiguration = sessionConfiguration;
-            ServicePointConfiguration = servicePointConfiguration;
-            NetworkBindingConfiguration = networkBindingConfiguration;
         }
-
-        public HttpClientConfiguration HttpClientConfiguration { get; }
-
-        public SessionConfiguration SessionConfiguration { get; }
-
-        public ServicePointConfiguration ServicePointConfiguration { get; }
-
-        public NetworkBindingConfiguration NetworkBindingConfiguration { get; }
 
         /// <summary>
         /// Returns the client factory of the device at <see cref="ConnectionParameters.Address"/>.

@@ -4,27 +4,21 @@ using System;
 namespace Lantedor.DeviceIntegration.Protocol.Common
 {
     /// <summary>
-    /// Where a device is and how to log on to it.
+    /// Where a device is.
     /// </summary>
     public sealed class ConnectionParameters
     {
-        public ConnectionParameters(string address, string userName = null, string password = null)
+        public ConnectionParameters(string address)
         {
             Guard.ArgumentNotNullOrEmptyString(address, nameof(address));
 
             Address = address;
-            UserName = userName;
-            Password = password;
         }
 
         /// <summary>
         /// The device's host name or address.
         /// </summary>
         public string Address { get; }
-
-        public string UserName { get; }
-
-        public string Password { get; }
     }
 
     /// <summary>

@@ -116,15 +116,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif.Rules
     [XmlRoot(Namespace = OnvifNamespaces.Schema)]
     public class Message
     {
-        public ItemList Source { get; set; }
-
         public ItemList Data { get; set; }
-
-        [XmlAttribute]
-        public DateTime UtcTime { get; set; }
-
-        [XmlAttribute]
-        public string PropertyOperation { get; set; }
     }
 }
 
@@ -159,8 +151,6 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif.ServiceReference.Analytics
     /// </summary>
     public class ConfigOptions
     {
-        public XmlQualifiedName RuleType { get; set; }
-
         public XmlElement Any { get; set; }
     }
 }
@@ -200,8 +190,6 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif.ServiceReference.Media
 
     public class VideoSourceConfiguration
     {
-        public string token { get; set; }
-
         public string SourceToken { get; set; }
     }
 
@@ -246,10 +234,6 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif.ServiceReference.Media2
 {
     public class IntRectangle
     {
-        public int x { get; set; }
-
-        public int y { get; set; }
-
         public int width { get; set; }
 
         public int height { get; set; }
@@ -258,8 +242,6 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif.ServiceReference.Media2
     public class VideoSourceConfiguration
     {
         public string token { get; set; }
-
-        public string SourceToken { get; set; }
 
         public IntRectangle Bounds { get; set; }
     }
@@ -400,8 +382,6 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif.ServiceReference.Search
         public DateTime Time { get; set; }
 
         public NotificationMessageHolderType Event { get; set; }
-
-        public bool StartStateEvent { get; set; }
     }
 
     public class FindEventResultList
