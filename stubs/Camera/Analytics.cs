@@ -39,6 +39,9 @@ namespace Lantedor.DeviceIntegration.Stubs
         /// </summary>
         public Dictionary<string, StandInAnalyticsConfiguration> AnalyticsConfigurations { get; } = new Dictionary<string, StandInAnalyticsConfiguration>();
 
+        /// <summary>
+        /// The analytics configuration of that token; an unknown token is refused.
+        /// </summary>
         internal StandInAnalyticsConfiguration AnalyticsConfiguration(string configurationToken)
         {
             if (configurationToken == null || !AnalyticsConfigurations.TryGetValue(configurationToken, out StandInAnalyticsConfiguration configuration))

@@ -34,6 +34,10 @@ namespace Lantedor.DeviceIntegration.Stubs
             return this;
         }
 
+        /// <summary>
+        /// An address of the profile's stream; an unknown profile, or a tunnel the camera does not offer,
+        /// is refused.
+        /// </summary>
         internal string StreamUri(string profileToken, string query, bool isTunnelled)
         {
             if (!Profiles.Any(profile => profile.token == profileToken))

@@ -46,6 +46,9 @@ namespace Lantedor.DeviceIntegration.Stubs
         /// </summary>
         public Dictionary<string, StandInPatterns> Patterns { get; } = new Dictionary<string, StandInPatterns>();
 
+        /// <summary>
+        /// The patterns of the profile; an unknown profile, or a pattern number outside them, is refused.
+        /// </summary>
         internal StandInPatterns PatternsOf(string profileToken, int? patternNumber = null)
         {
             if (!Patterns.TryGetValue(profileToken, out StandInPatterns patterns))

@@ -59,12 +59,18 @@ namespace Lantedor.DeviceIntegration.Stubs
         /// </summary>
         public List<StandInRecording> Recordings { get; } = new List<StandInRecording>();
 
+        /// <summary>
+        /// The recording of that token; an unknown token is refused.
+        /// </summary>
         internal StandInRecording Recording(string recordingToken)
         {
             return Recordings.FirstOrDefault(recording => recording.Token == recordingToken)
                    ?? throw BadRequest($"The camera has no recording {recordingToken}.");
         }
 
+        /// <summary>
+        /// Starts a search over <paramref name="results"/> and returns its token.
+        /// </summary>
         internal string StartSearch(IEnumerable<object> results)
         {
             string searchToken = $"search{++m_searchCount}";

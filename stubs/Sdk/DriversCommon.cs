@@ -22,8 +22,14 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public interface IDriverBootstrap : IDisposable
     {
+        /// <summary>
+        /// Creates the feature factory of the device reached through <paramref name="connectParams"/>.
+        /// </summary>
         IFeatureFactory CreateFeatureFactory(ConnectionParameters connectParams);
 
+        /// <summary>
+        /// Returns the ways in which the driver can discover devices.
+        /// </summary>
         DeviceDiscoveryCapabilities GetDeviceDiscoveryCapabilities();
     }
 
@@ -32,6 +38,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public sealed class DriversSettings
     {
+        /// <summary>
+        /// The single instance.
+        /// </summary>
         public static DriversSettings Instance { get; } = new DriversSettings();
 
         /// <summary>
@@ -62,11 +71,17 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class FeatureImplementationAttribute : Attribute
     {
+        /// <summary>
+        /// Marks the class as the implementation of <paramref name="interfaceType"/>.
+        /// </summary>
         public FeatureImplementationAttribute(Type interfaceType)
         {
             InterfaceType = interfaceType;
         }
 
+        /// <summary>
+        /// The feature interface that the class implements.
+        /// </summary>
         public Type InterfaceType { get; }
     }
 
@@ -75,14 +90,23 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public sealed class FeatureImplementation
     {
+        /// <summary>
+        /// Pairs <paramref name="featureType"/> with the interface it implements.
+        /// </summary>
         public FeatureImplementation(Type featureType, Type interfaceType)
         {
             FeatureType = featureType;
             InterfaceType = interfaceType;
         }
 
+        /// <summary>
+        /// The class that implements the feature.
+        /// </summary>
         public Type FeatureType { get; }
 
+        /// <summary>
+        /// The feature interface that the class implements.
+        /// </summary>
         public Type InterfaceType { get; }
     }
 
@@ -91,6 +115,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public static class FeatureImplementationProvider
     {
+        /// <summary>
+        /// Returns the marked concrete classes of <paramref name="assembly"/> with their interfaces.
+        /// </summary>
         public static IEnumerable<FeatureImplementation> GetFromAssembly(Assembly assembly)
         {
             return assembly.GetTypes()
@@ -107,14 +134,23 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public sealed class Point
     {
+        /// <summary>
+        /// Creates the point (<paramref name="x"/>, <paramref name="y"/>).
+        /// </summary>
         public Point(uint x, uint y)
         {
             X = x;
             Y = y;
         }
 
+        /// <summary>
+        /// The horizontal coordinate, in pixels.
+        /// </summary>
         public uint X { get; }
 
+        /// <summary>
+        /// The vertical coordinate, in pixels.
+        /// </summary>
         public uint Y { get; }
 
         public override string ToString()
@@ -128,6 +164,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public readonly struct NormalizedValue
     {
+        /// <summary>
+        /// Takes a value from 0 to 1; any other value throws <see cref="ArgumentOutOfRangeException"/>.
+        /// </summary>
         public NormalizedValue(float value)
             : this(value, 0f)
         {
@@ -146,8 +185,14 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
             Value = Math.Clamp(value, 0f, 1f);
         }
 
+        /// <summary>
+        /// The value, from 0 to 1.
+        /// </summary>
         public float Value { get; }
 
+        /// <summary>
+        /// Returns the value as a float.
+        /// </summary>
         public static explicit operator float(NormalizedValue value)
         {
             return value.Value;
@@ -164,6 +209,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public readonly struct Percentage
     {
+        /// <summary>
+        /// Takes a value from 0 to 100; any other value throws <see cref="ArgumentOutOfRangeException"/>.
+        /// </summary>
         public Percentage(float value)
         {
             if (value < 0f || value > 100f || float.IsNaN(value))
@@ -173,11 +221,17 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
             Value = value;
         }
 
+        /// <summary>
+        /// Converts a value from 0 to 1 into a percentage.
+        /// </summary>
         public Percentage(NormalizedValue value)
             : this(value.Value * 100f)
         {
         }
 
+        /// <summary>
+        /// The value, from 0 to 100.
+        /// </summary>
         public float Value { get; }
 
         public override string ToString()
@@ -191,6 +245,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public sealed class MotionDetectionCapabilities
     {
+        /// <summary>
+        /// Creates the capabilities from the given values.
+        /// </summary>
         public MotionDetectionCapabilities(bool isSupported, uint maximumNumberOfMotionZones, MotionZoneCapabilities motionZoneCapabilities)
         {
             IsSupported = isSupported;
@@ -198,10 +255,19 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
             MotionZoneCapabilities = motionZoneCapabilities;
         }
 
+        /// <summary>
+        /// Whether the video source supports motion detection.
+        /// </summary>
         public bool IsSupported { get; }
 
+        /// <summary>
+        /// The most motion zones the video source takes.
+        /// </summary>
         public uint MaximumNumberOfMotionZones { get; }
 
+        /// <summary>
+        /// The abilities of each motion zone.
+        /// </summary>
         public MotionZoneCapabilities MotionZoneCapabilities { get; }
     }
 
@@ -210,6 +276,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public sealed class MotionZoneCapabilities
     {
+        /// <summary>
+        /// Creates the capabilities; <paramref name="isSupported"/> is whether zone sensitivity can be set.
+        /// </summary>
         public MotionZoneCapabilities(bool isSupported, bool hasCircularShapeSupport, bool hasRectangularShapeSupport, uint maximumWidth, uint maximumHeight)
         {
             IsSensitivitySupported = isSupported;
@@ -219,14 +288,29 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
             MaximumHeight = maximumHeight;
         }
 
+        /// <summary>
+        /// Whether a zone's sensitivity can be set.
+        /// </summary>
         public bool IsSensitivitySupported { get; }
 
+        /// <summary>
+        /// Whether a zone can be a circle.
+        /// </summary>
         public bool HasCircularShapeSupport { get; }
 
+        /// <summary>
+        /// Whether a zone can be a rectangle.
+        /// </summary>
         public bool HasRectangularShapeSupport { get; }
 
+        /// <summary>
+        /// The greatest width of a zone.
+        /// </summary>
         public uint MaximumWidth { get; }
 
+        /// <summary>
+        /// The greatest height of a zone.
+        /// </summary>
         public uint MaximumHeight { get; }
     }
 
@@ -235,14 +319,23 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public sealed class MotionDetectionConfiguration
     {
+        /// <summary>
+        /// Creates the settings; the zones are copied.
+        /// </summary>
         public MotionDetectionConfiguration(bool isEnabled, IEnumerable<MotionZoneConfiguration> motionZoneConfigs)
         {
             IsEnabled = isEnabled;
             MotionZoneConfigs = motionZoneConfigs.ToList();
         }
 
+        /// <summary>
+        /// Whether motion detection is on.
+        /// </summary>
         public bool IsEnabled { get; }
 
+        /// <summary>
+        /// The motion zones.
+        /// </summary>
         public IReadOnlyList<MotionZoneConfiguration> MotionZoneConfigs { get; }
 
         public override string ToString()
@@ -256,6 +349,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public sealed class MotionZoneConfiguration
     {
+        /// <summary>
+        /// Creates a zone; the outline points are copied.
+        /// </summary>
         public MotionZoneConfiguration(uint id, IEnumerable<Point> boundaries, Percentage? sensitivity)
         {
             Id = id;
@@ -263,10 +359,19 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
             Sensitivity = sensitivity;
         }
 
+        /// <summary>
+        /// The zone's number.
+        /// </summary>
         public uint Id { get; }
 
+        /// <summary>
+        /// The points of the zone's outline.
+        /// </summary>
         public IReadOnlyList<Point> Boundaries { get; }
 
+        /// <summary>
+        /// The zone's sensitivity, or null when it has none.
+        /// </summary>
         public Percentage? Sensitivity { get; }
 
         public override string ToString()
@@ -280,6 +385,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public interface IMotionDetectionCapabilitiesInquirer : IFeature
     {
+        /// <summary>
+        /// Returns the motion detection capabilities of the video source.
+        /// </summary>
         System.Threading.Tasks.Task<MotionDetectionCapabilities> InquireAsync(System.Threading.CancellationToken ct);
     }
 
@@ -288,6 +396,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public interface IMotionDetectionAcquirer : IFeature
     {
+        /// <summary>
+        /// Returns the motion detection settings of the video source.
+        /// </summary>
         System.Threading.Tasks.Task<MotionDetectionConfiguration> AcquireAsync(System.Threading.CancellationToken ct);
     }
 
@@ -296,6 +407,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
     /// </summary>
     public interface IMotionDetectionConfigurator : IFeature
     {
+        /// <summary>
+        /// Applies <paramref name="configuration"/> to the video source.
+        /// </summary>
         System.Threading.Tasks.Task ConfigureAsync(MotionDetectionConfiguration configuration, System.Threading.CancellationToken ct);
     }
 }

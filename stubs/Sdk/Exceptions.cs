@@ -6,11 +6,17 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Exception
     /// </summary>
     public class DriverException : System.Exception
     {
+        /// <summary>
+        /// Creates the exception with a message.
+        /// </summary>
         public DriverException(string message)
             : base(message)
         {
         }
 
+        /// <summary>
+        /// Creates the exception with a message and the exception that caused it.
+        /// </summary>
         public DriverException(string message, System.Exception innerException)
             : base(message, innerException)
         {
@@ -22,6 +28,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Exception
     /// </summary>
     public class FeatureNotSupportedException : DriverException
     {
+        /// <summary>
+        /// Creates the exception with a message.
+        /// </summary>
         public FeatureNotSupportedException(string message)
             : base(message)
         {
@@ -33,6 +42,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Exception
     /// </summary>
     public class InvalidParameterException : DriverException
     {
+        /// <summary>
+        /// Creates the exception with a message.
+        /// </summary>
         public InvalidParameterException(string message)
             : base(message)
         {
@@ -56,12 +68,18 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Exception
     /// </summary>
     public class NetworkException : System.Exception
     {
+        /// <summary>
+        /// Creates the exception with the reason, a message and, if any, the exception that caused it.
+        /// </summary>
         public NetworkException(NetworkStatusCode exceptionCode, string message, System.Exception innerException = null)
             : base(message, innerException)
         {
             ExceptionCode = exceptionCode;
         }
 
+        /// <summary>
+        /// Why the call failed.
+        /// </summary>
         public NetworkStatusCode ExceptionCode { get; }
     }
 
@@ -70,6 +88,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Exception
     /// </summary>
     public class ProtocolException : System.Exception
     {
+        /// <summary>
+        /// Creates the exception with a message and, if any, the exception that caused it.
+        /// </summary>
         public ProtocolException(string message, System.Exception innerException = null)
             : base(message, innerException)
         {
@@ -81,6 +102,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Exception
     /// </summary>
     public class InvalidResponseException : ProtocolException
     {
+        /// <summary>
+        /// Creates the exception with a message and, if any, the exception that caused it.
+        /// </summary>
         public InvalidResponseException(string message, System.Exception innerException = null)
             : base(message, innerException)
         {

@@ -38,11 +38,17 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
     /// </summary>
     public sealed class StreamParameters
     {
+        /// <summary>
+        /// Creates the parameters of a stream over <paramref name="connectionType"/>.
+        /// </summary>
         public StreamParameters(ConnectionType connectionType)
         {
             ConnectionType = connectionType;
         }
 
+        /// <summary>
+        /// How the stream reaches the client.
+        /// </summary>
         public ConnectionType ConnectionType { get; }
     }
 
@@ -51,11 +57,17 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
     /// </summary>
     public sealed class MetadataStreamingCapabilities
     {
+        /// <summary>
+        /// Creates the capabilities; the list is copied.
+        /// </summary>
         public MetadataStreamingCapabilities(IEnumerable<ConnectionType> supportedConnectionTypes)
         {
             SupportedConnectionTypes = supportedConnectionTypes.ToList();
         }
 
+        /// <summary>
+        /// The connection types over which a metadata stream can be received.
+        /// </summary>
         public IReadOnlyList<ConnectionType> SupportedConnectionTypes { get; }
     }
 
@@ -64,6 +76,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
     /// </summary>
     public sealed class PatternCapabilities
     {
+        /// <summary>
+        /// Creates the capabilities from the given values.
+        /// </summary>
         public PatternCapabilities(bool isRecordingSupported, bool isRunningSupported, bool isClearingSupported, uint numberOfPatterns, uint firstPatternNumber)
         {
             IsRecordingSupported = isRecordingSupported;
@@ -73,14 +88,29 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
             FirstPatternNumber = firstPatternNumber;
         }
 
+        /// <summary>
+        /// Whether patterns can be recorded.
+        /// </summary>
         public bool IsRecordingSupported { get; }
 
+        /// <summary>
+        /// Whether patterns can be run.
+        /// </summary>
         public bool IsRunningSupported { get; }
 
+        /// <summary>
+        /// Whether patterns can be cleared.
+        /// </summary>
         public bool IsClearingSupported { get; }
 
+        /// <summary>
+        /// How many patterns the device offers.
+        /// </summary>
         public uint NumberOfPatterns { get; }
 
+        /// <summary>
+        /// The number of the first pattern.
+        /// </summary>
         public uint FirstPatternNumber { get; }
     }
 
@@ -89,11 +119,17 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
     /// </summary>
     public sealed class Pattern
     {
+        /// <summary>
+        /// Names the pattern <paramref name="number"/>.
+        /// </summary>
         public Pattern(uint number)
         {
             Number = number;
         }
 
+        /// <summary>
+        /// The pattern's number.
+        /// </summary>
         public uint Number { get; }
     }
 
@@ -102,6 +138,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
     /// </summary>
     public sealed class Sequence
     {
+        /// <summary>
+        /// Creates a sequence from its span and its file name.
+        /// </summary>
         public Sequence(DateTime startTime, DateTime endTime, string fileName)
         {
             StartTime = startTime;
@@ -109,10 +148,19 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
             FileName = fileName;
         }
 
+        /// <summary>
+        /// When the span starts.
+        /// </summary>
         public DateTime StartTime { get; }
 
+        /// <summary>
+        /// When the span ends.
+        /// </summary>
         public DateTime EndTime { get; }
 
+        /// <summary>
+        /// The file name that stands for the span.
+        /// </summary>
         public string FileName { get; }
     }
 
@@ -131,6 +179,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
     /// </summary>
     public sealed class TimeServerConfiguration
     {
+        /// <summary>
+        /// Creates the settings; the list of servers, when given, is copied.
+        /// </summary>
         public TimeServerConfiguration(TimeServerProtocol timeServerProtocol, IEnumerable<string> timeServers, bool fromDhcp, int? ntpServers)
         {
             TimeServerProtocol = timeServerProtocol;
@@ -139,10 +190,19 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
             NtpServers = ntpServers;
         }
 
+        /// <summary>
+        /// The protocol that the time servers speak.
+        /// </summary>
         public TimeServerProtocol TimeServerProtocol { get; }
 
+        /// <summary>
+        /// The time servers' addresses or host names, or null when none are given.
+        /// </summary>
         public IReadOnlyList<string> TimeServers { get; }
 
+        /// <summary>
+        /// Whether the device takes its time servers from DHCP.
+        /// </summary>
         public bool FromDhcp { get; }
 
         /// <summary>
@@ -165,6 +225,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
     /// </summary>
     public sealed class DeviceDiscoveryCapabilities
     {
+        /// <summary>
+        /// Creates the capabilities from the given values.
+        /// </summary>
         public DeviceDiscoveryCapabilities(bool isUnicastSupported, bool isMulticastSupported, bool isBroadcastSupported, bool isWsDiscoverySupported, bool isUpnpSupported, bool isZeroconfSupported)
         {
             IsUnicastSupported = isUnicastSupported;
@@ -175,16 +238,34 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Model
             IsZeroconfSupported = isZeroconfSupported;
         }
 
+        /// <summary>
+        /// Whether devices can be discovered by unicast.
+        /// </summary>
         public bool IsUnicastSupported { get; }
 
+        /// <summary>
+        /// Whether devices can be discovered by multicast.
+        /// </summary>
         public bool IsMulticastSupported { get; }
 
+        /// <summary>
+        /// Whether devices can be discovered by broadcast.
+        /// </summary>
         public bool IsBroadcastSupported { get; }
 
+        /// <summary>
+        /// Whether devices can be discovered by WS-Discovery.
+        /// </summary>
         public bool IsWsDiscoverySupported { get; }
 
+        /// <summary>
+        /// Whether devices can be discovered by UPnP.
+        /// </summary>
         public bool IsUpnpSupported { get; }
 
+        /// <summary>
+        /// Whether devices can be discovered by Zeroconf.
+        /// </summary>
         public bool IsZeroconfSupported { get; }
     }
 }
@@ -196,44 +277,95 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Features
     /// </summary>
     public interface IFeatureFactory : IDisposable
     {
+        /// <summary>
+        /// Creates the feature <typeparamref name="TIFeature"/> of the device.
+        /// </summary>
         Task<TIFeature> CreateAsync<TIFeature>(CancellationToken token) where TIFeature : IFeature;
 
+        /// <summary>
+        /// Creates the feature of the device part named by <paramref name="identity"/>.
+        /// </summary>
         Task<TIFeature> CreateAsync<TIFeature>(Identity identity, CancellationToken token) where TIFeature : IFeature;
     }
 
+    /// <summary>
+    /// Inquires the address of a live stream.
+    /// </summary>
     public interface IStreamUriInquirer : IFeature
     {
+        /// <summary>
+        /// Returns the address of the stream asked for by <paramref name="streamParameters"/>.
+        /// </summary>
         Task<Uri> InquireAsync(StreamParameters streamParameters, CancellationToken ct);
     }
 
+    /// <summary>
+    /// Inquires how a metadata stream can be received.
+    /// </summary>
     public interface IMetadataStreamingCapabilitiesInquirer : IFeature
     {
+        /// <summary>
+        /// Returns the metadata streaming capabilities.
+        /// </summary>
         Task<MetadataStreamingCapabilities> InquireAsync(CancellationToken ct);
     }
 
+    /// <summary>
+    /// Inquires what a device's PTZ patterns can do.
+    /// </summary>
     public interface IPatternCapabilitiesInquirer : IFeature
     {
+        /// <summary>
+        /// Returns the PTZ pattern capabilities.
+        /// </summary>
         Task<PatternCapabilities> InquireAsync(CancellationToken ct);
     }
 
+    /// <summary>
+    /// Records, runs and clears PTZ patterns.
+    /// </summary>
     public interface IPatternExecutor : IFeature
     {
+        /// <summary>
+        /// Starts recording <paramref name="pattern"/>.
+        /// </summary>
         Task StartRecordingAsync(Pattern pattern, CancellationToken ct);
 
+        /// <summary>
+        /// Stops recording <paramref name="pattern"/>.
+        /// </summary>
         Task StopRecordingAsync(Pattern pattern, CancellationToken ct);
 
+        /// <summary>
+        /// Runs <paramref name="pattern"/>.
+        /// </summary>
         Task RunAsync(Pattern pattern, CancellationToken ct);
 
+        /// <summary>
+        /// Clears <paramref name="pattern"/>.
+        /// </summary>
         Task ClearAsync(Pattern pattern, CancellationToken ct);
     }
 
+    /// <summary>
+    /// Inquires the recorded sequences of a device.
+    /// </summary>
     public interface IRecordingSequenceInquirer : IFeature
     {
+        /// <summary>
+        /// Returns the sequences recorded from <paramref name="startTime"/> to <paramref name="endTime"/>.
+        /// </summary>
         Task<IReadOnlyCollection<Sequence>> InquireAsync(DateTime startTime, DateTime endTime, CancellationToken ct);
     }
 
+    /// <summary>
+    /// Writes time server settings to a device.
+    /// </summary>
     public interface ITimeServerConfigurator : IFeature
     {
+        /// <summary>
+        /// Applies <paramref name="timeServerConfiguration"/> to the device.
+        /// </summary>
         Task ConfigureAsync(TimeServerConfiguration timeServerConfiguration, CancellationToken ct);
     }
 
@@ -242,11 +374,20 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Features
     /// </summary>
     public interface INtpSettingsConfigurator
     {
+        /// <summary>
+        /// Applies <paramref name="timeServerConfiguration"/> to the device.
+        /// </summary>
         Task ConfigureAsync(TimeServerConfiguration timeServerConfiguration, CancellationToken ct);
     }
 
+    /// <summary>
+    /// Reads how a client authenticates to a device.
+    /// </summary>
     public interface IAuthenticationSchemeAcquirer : IFeature
     {
+        /// <summary>
+        /// Returns the device's authentication scheme.
+        /// </summary>
         Task<AuthenticationScheme> AcquireAsync(CancellationToken ct);
     }
 }

@@ -16,6 +16,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Identification
     /// </summary>
     public interface IIdentifierBuilder
     {
+        /// <summary>
+        /// Adds <paramref name="macAddress"/> to the identifier and returns this builder.
+        /// </summary>
         IIdentifierBuilder WithMacAddress(MacAddress macAddress);
     }
 
@@ -40,6 +43,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Identification
             m_value = digits;
         }
 
+        /// <summary>
+        /// True when both addresses hold the same six bytes.
+        /// </summary>
         public bool Equals(MacAddress other)
         {
             return other != null && m_value == other.m_value;
@@ -66,6 +72,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Identification
     /// </summary>
     public sealed class ZeroBasedIndex : IEquatable<ZeroBasedIndex>
     {
+        /// <summary>
+        /// Takes a value of zero or more; a negative one throws <see cref="ArgumentOutOfRangeException"/>.
+        /// </summary>
         public ZeroBasedIndex(int value)
         {
             if (value < 0)
@@ -75,8 +84,14 @@ namespace Lantedor.DeviceIntegration.Drivers.Common.Identification
             Value = value;
         }
 
+        /// <summary>
+        /// The index.
+        /// </summary>
         public int Value { get; }
 
+        /// <summary>
+        /// True when both indexes hold the same value.
+        /// </summary>
         public bool Equals(ZeroBasedIndex other)
         {
             return other != null && Value == other.Value;

@@ -28,21 +28,33 @@ namespace Lantedor.DeviceIntegration.Logging
             m_level = level;
         }
 
+        /// <summary>
+        /// Writes <paramref name="message"/>.
+        /// </summary>
         public void Trace(string message)
         {
             Write(message, null, null);
         }
 
+        /// <summary>
+        /// Writes <paramref name="message"/> followed by <paramref name="details"/>.
+        /// </summary>
         public void Trace(string message, object details)
         {
             Write(message, details, null);
         }
 
+        /// <summary>
+        /// Writes <paramref name="message"/> followed by the exception's type and message.
+        /// </summary>
         public void Trace(System.Exception exception, string message)
         {
             Write(message, null, exception);
         }
 
+        /// <summary>
+        /// Writes the message, the details and the exception's type and message.
+        /// </summary>
         public void Trace(System.Exception exception, string message, object details)
         {
             Write(message, details, exception);
@@ -68,12 +80,24 @@ namespace Lantedor.DeviceIntegration.Logging
     /// </summary>
     public interface ILogger : IDisposable
     {
+        /// <summary>
+        /// The writer of verbose traces.
+        /// </summary>
         LogWriter Verbose { get; }
 
+        /// <summary>
+        /// The writer of debug traces.
+        /// </summary>
         LogWriter Debug { get; }
 
+        /// <summary>
+        /// The writer of information traces.
+        /// </summary>
         LogWriter Info { get; }
 
+        /// <summary>
+        /// The writer of warning traces.
+        /// </summary>
         LogWriter Warning { get; }
     }
 
@@ -83,11 +107,17 @@ namespace Lantedor.DeviceIntegration.Logging
     /// </summary>
     public static class LoggerFactory
     {
+        /// <summary>
+        /// Creates a logger whose traces are named after <paramref name="type"/>.
+        /// </summary>
         public static ILogger CreateClassLogger(Type type)
         {
             return new Logger(type.Name);
         }
 
+        /// <summary>
+        /// Creates a logger whose traces name the instance's type and <paramref name="instanceName"/>.
+        /// </summary>
         public static ILogger CreateInstanceLogger(object instance, string instanceName)
         {
             return new Logger($"{instance.GetType().Name}[{instanceName}]");

@@ -8,6 +8,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Common
     /// </summary>
     public sealed class ConnectionParameters
     {
+        /// <summary>
+        /// Takes the device's host name or address, which must not be null or empty.
+        /// </summary>
         public ConnectionParameters(string address)
         {
             Guard.ArgumentNotNullOrEmptyString(address, nameof(address));
@@ -64,16 +67,28 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Configuration
     /// </summary>
     public sealed class ServicePointConfiguration
     {
+        /// <summary>
+        /// The most connections open at once to the device; 2 by default.
+        /// </summary>
         public int ConnectionLimit { get; private set; } = 2;
 
+        /// <summary>
+        /// Whether requests wait for a 100-Continue answer before sending their body; true by default.
+        /// </summary>
         public bool Expect100Continue { get; private set; } = true;
 
+        /// <summary>
+        /// Sets <see cref="ConnectionLimit"/> and returns this configuration.
+        /// </summary>
         public ServicePointConfiguration WithConnectionLimit(int connectionLimit)
         {
             ConnectionLimit = connectionLimit;
             return this;
         }
 
+        /// <summary>
+        /// Sets <see cref="Expect100Continue"/> and returns this configuration.
+        /// </summary>
         public ServicePointConfiguration WithExpect100Continue(bool expect100Continue)
         {
             Expect100Continue = expect100Continue;

@@ -9,6 +9,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
     /// </summary>
     public abstract class ReferenceToken : IEquatable<ReferenceToken>
     {
+        /// <summary>
+        /// Takes the token text, which must not be null.
+        /// </summary>
         protected ReferenceToken(string token)
         {
             Guard.ArgumentNotNull(token, nameof(token));
@@ -16,8 +19,14 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
             Token = token;
         }
 
+        /// <summary>
+        /// The token text.
+        /// </summary>
         public string Token { get; }
 
+        /// <summary>
+        /// True when both tokens are of the same type and hold the same text.
+        /// </summary>
         public bool Equals(ReferenceToken other)
         {
             return other != null && other.GetType() == GetType() && other.Token == Token;
@@ -39,6 +48,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming an audio decoder configuration.
+    /// </summary>
     public sealed class AudioDecoderConfigurationToken : ReferenceToken
     {
         public AudioDecoderConfigurationToken(string token)
@@ -47,6 +59,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming an audio encoder configuration.
+    /// </summary>
     public sealed class AudioEncoderConfigurationToken : ReferenceToken
     {
         public AudioEncoderConfigurationToken(string token)
@@ -55,6 +70,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming an audio output configuration.
+    /// </summary>
     public sealed class AudioOutputConfigurationToken : ReferenceToken
     {
         public AudioOutputConfigurationToken(string token)
@@ -63,6 +81,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming an audio output.
+    /// </summary>
     public sealed class AudioOutputToken : ReferenceToken
     {
         public AudioOutputToken(string token)
@@ -71,6 +92,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming an audio source configuration.
+    /// </summary>
     public sealed class AudioSourceConfigurationToken : ReferenceToken
     {
         public AudioSourceConfigurationToken(string token)
@@ -79,6 +103,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming an audio source.
+    /// </summary>
     public sealed class AudioSourceToken : ReferenceToken
     {
         public AudioSourceToken(string token)
@@ -87,6 +114,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a digital input.
+    /// </summary>
     public sealed class DigitalInputToken : ReferenceToken
     {
         public DigitalInputToken(string token)
@@ -95,6 +125,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a media profile.
+    /// </summary>
     public sealed class MediaProfileToken : ReferenceToken
     {
         public MediaProfileToken(string token)
@@ -103,6 +136,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a metadata configuration.
+    /// </summary>
     public sealed class MetadataConfigurationToken : ReferenceToken
     {
         public MetadataConfigurationToken(string token)
@@ -111,6 +147,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a PTZ configuration.
+    /// </summary>
     public sealed class PtzConfigurationToken : ReferenceToken
     {
         public PtzConfigurationToken(string token)
@@ -119,6 +158,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a PTZ node.
+    /// </summary>
     public sealed class PtzNodeToken : ReferenceToken
     {
         public PtzNodeToken(string token)
@@ -127,6 +169,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a recording.
+    /// </summary>
     public sealed class RecordingToken : ReferenceToken
     {
         public RecordingToken(string token)
@@ -135,6 +180,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a relay output.
+    /// </summary>
     public sealed class RelayOutputToken : ReferenceToken
     {
         public RelayOutputToken(string token)
@@ -143,6 +191,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a search.
+    /// </summary>
     public sealed class SearchToken : ReferenceToken
     {
         public SearchToken(string token)
@@ -151,6 +202,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a recording track.
+    /// </summary>
     public sealed class TrackToken : ReferenceToken
     {
         public TrackToken(string token)
@@ -159,6 +213,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a video analytics configuration.
+    /// </summary>
     public sealed class VideoAnalyticsConfigurationToken : ReferenceToken
     {
         public VideoAnalyticsConfigurationToken(string token)
@@ -167,6 +224,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a video source configuration.
+    /// </summary>
     public sealed class VideoSourceConfigurationToken : ReferenceToken
     {
         public VideoSourceConfigurationToken(string token)
@@ -175,6 +235,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Onvif
         }
     }
 
+    /// <summary>
+    /// A token naming a video source.
+    /// </summary>
     public sealed class VideoSourceToken : ReferenceToken
     {
         public VideoSourceToken(string token)
