@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
-using System.Xml.Serialization;
 using Lantedor.DeviceIntegration.Drivers.Common;
 using Lantedor.DeviceIntegration.Drivers.Common.Features;
 using Lantedor.DeviceIntegration.Drivers.Common.Model;
@@ -166,12 +165,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
             {
                 Data = new ItemList { SimpleItem = isDataPresent == null ? new ItemListSimpleItem[0] : new[] { new ItemListSimpleItem { Name = "IsDataPresent", Value = isDataPresent } } },
             };
-            var document = new XmlDocument();
-            using (XmlWriter writer = document.CreateNavigator().AppendChild())
-            {
-                new XmlSerializer(typeof(Message)).Serialize(writer, message);
-            }
-            return new FindEventResult { RecordingToken = "rec1", TrackToken = trackToken, Time = time, Event = new NotificationMessageHolderType { Message = document.DocumentElement } };
+            return new FindEventResult { RecordingToken = "rec1", TrackToken = trackToken, Time = time, Event = new NotificationMessageHolderType { Message = new XmlSerializer<Message>().Serialize(message) } };
         }
     }
 }
