@@ -5,7 +5,6 @@ using Lantedor.DeviceIntegration.Drivers.Common.Exception;
 using Lantedor.DeviceIntegration.Drivers.Common.Features;
 using Lantedor.DeviceIntegration.Drivers.Common.Model;
 using Lantedor.DeviceIntegration.Protocol.Common;
-using Lantedor.DeviceIntegration.Protocol.Common.Configuration;
 using Lantedor.DeviceIntegration.Protocol.Onvif;
 using Lantedor.DeviceIntegration.Protocol.Onvif.ServiceReference.Device;
 using Lantedor.DeviceIntegration.Stubs;
@@ -127,8 +126,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
 
         private static async Task ConfigureGatewayAsync(ConnectionParameters parameters, bool isIpv4, string address)
         {
-            var protocol = new OnvifProtocol(new HttpClientConfiguration(), new SessionConfiguration(), new ServicePointConfiguration(), new NetworkBindingConfiguration());
-            var configurator = new NetworkConfigurator(Guid.NewGuid(), protocol.Create(parameters));
+            var configurator = new NetworkConfigurator(Guid.NewGuid(), Harness.ClientFactory(parameters));
             try
             {
                 await configurator.ConfigureGatewayAsync(isIpv4, address);

@@ -4,6 +4,7 @@ using Lantedor.DeviceIntegration.Drivers.Common;
 using Lantedor.DeviceIntegration.Drivers.Common.Features;
 using Lantedor.DeviceIntegration.Drivers.Common.Identification;
 using Lantedor.DeviceIntegration.Protocol.Common;
+using Lantedor.DeviceIntegration.Protocol.Common.Configuration;
 using Lantedor.DeviceIntegration.Protocol.Onvif;
 using Lantedor.DeviceIntegration.Stubs;
 using Xunit;
@@ -42,6 +43,14 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
             injector.SetMedia1Allowed(isMedia1Allowed);
             injector.SetMedia2Allowed(isMedia2Allowed);
             return factory;
+        }
+
+        /// <summary>
+        /// The client factory of the camera, from the protocol as the driver's own callers create it.
+        /// </summary>
+        public static IOnvifClientFactory ClientFactory(ConnectionParameters parameters)
+        {
+            return new OnvifProtocol(new HttpClientConfiguration(), new SessionConfiguration(), new ServicePointConfiguration(), new NetworkBindingConfiguration()).Create(parameters);
         }
 
         public static Task<TFeature> Create<TFeature>(this IFeatureFactory factory, Identity identity) where TFeature : IFeature

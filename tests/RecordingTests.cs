@@ -68,7 +68,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
         public async Task RetriesOnlyABadRequestWithoutTheIncludedSources()
         {
             var (camera, parameters) = NewRecordingCamera();
-            var querier = new SequenceBoundaryQuerier(new OnvifProtocol(null, null, null, null).Create(parameters));
+            var querier = new SequenceBoundaryQuerier(Harness.ClientFactory(parameters));
             SearchScope scope = ScopeBuilder.Build(new[] { new SourceReference { Token = "unknown" } });
             var range = new TimeRange(At(10, 30), At(11, 0));
 

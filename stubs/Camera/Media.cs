@@ -74,7 +74,7 @@ namespace Lantedor.DeviceIntegration.Stubs
             return Answer("GetStreamUri", camera =>
             {
                 // A camera that streams securely also takes the secure transport names here.
-                bool isSecure = Enum.GetNames(typeof(LantedorTransportProtocol)).Contains(protocol);
+                bool isSecure = IsSecureTransport(protocol);
                 if (!isSecure && !s_media2Protocols.Contains(protocol))
                 {
                     throw StandInCamera.BadRequest($"Unknown stream protocol {protocol}.");
@@ -98,9 +98,14 @@ namespace Lantedor.DeviceIntegration.Stubs
             return Answer("GetSecureStreamUri", camera => new Uri(camera.StreamUri(profileToken, $"transport={SecureTransport(connectionType)}", false).Replace("rtsp://", "rtsps://")));
         }
 
+        private static bool IsSecureTransport(string name)
+        {
+            return Enum.GetNames(typeof(LantedorTransportProtocol)).Contains(name);
+        }
+
         private static string SecureTransport(string connectionType)
         {
-            if (!Enum.GetNames(typeof(LantedorTransportProtocol)).Contains(connectionType))
+            if (!IsSecureTransport(connectionType))
             {
                 throw StandInCamera.BadRequest($"Unknown secure transport {connectionType}.");
             }

@@ -1,5 +1,5 @@
 // Stand-in camera (see README.md): a device is not rebuilt here. This class holds the state of one
-// camera, set by its caller, and the clients of StandInClient*.cs answer every call from that state.
+// camera, set by its caller, and the StandInClient of the files beside it answers every call from that state.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Lantedor.DeviceIntegration.Protocol.Common.Exception;

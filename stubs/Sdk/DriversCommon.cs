@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using Lantedor.DeviceIntegration.Drivers.Common.Features;
 using Lantedor.DeviceIntegration.Drivers.Common.Model;
 using Lantedor.DeviceIntegration.Protocol.Common;
@@ -388,7 +390,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
         /// <summary>
         /// Returns the motion detection capabilities of the video source.
         /// </summary>
-        System.Threading.Tasks.Task<MotionDetectionCapabilities> InquireAsync(System.Threading.CancellationToken ct);
+        Task<MotionDetectionCapabilities> InquireAsync(CancellationToken ct);
     }
 
     /// <summary>
@@ -399,7 +401,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
         /// <summary>
         /// Returns the motion detection settings of the video source.
         /// </summary>
-        System.Threading.Tasks.Task<MotionDetectionConfiguration> AcquireAsync(System.Threading.CancellationToken ct);
+        Task<MotionDetectionConfiguration> AcquireAsync(CancellationToken ct);
     }
 
     /// <summary>
@@ -410,7 +412,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Common
         /// <summary>
         /// Applies <paramref name="configuration"/> to the video source.
         /// </summary>
-        System.Threading.Tasks.Task ConfigureAsync(MotionDetectionConfiguration configuration, System.Threading.CancellationToken ct);
+        Task ConfigureAsync(MotionDetectionConfiguration configuration, CancellationToken ct);
     }
 }
 
