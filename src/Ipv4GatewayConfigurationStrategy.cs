@@ -34,9 +34,8 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
             var isSetSucceeded = await TrySendNetworkDefaultGatewayAsync(ipv4Addresses, ipv6Addresses);
 
             // If the unit rejects the call and holds more than one IPv6 gateway, it is tried once
-            // more with only the first one. Example: [a, b] is retried as [a]. This reads
-            // IPv6Address.Length, so it expects a non-null array.
-            if (!isSetSucceeded && networkDefaultGateway.IPv6Address.Length > 1)
+            // more with only the first one. Example: [a, b] is retried as [a].
+            if (!isSetSucceeded && networkDefaultGateway.IPv6Address?.Length > 1)
             {
                 ipv6Addresses = new[] { networkDefaultGateway.IPv6Address[0] };
                 isSetSucceeded = await TrySendNetworkDefaultGatewayAsync(ipv4Addresses, ipv6Addresses);
@@ -64,7 +63,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
         {
             // The match is on exact text, so the same address written another way counts as new
             // and is sent.
-            return networkDefaultGateway.IPv4Address.Contains(addressToSet);
+            return networkDefaultGateway.IPv4Address?.Contains(addressToSet) == true;
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
         {
             // The match is on exact text, so a compressed and an expanded form of one address
             // count as different.
-            return networkDefaultGateway.IPv6Address.Contains(addressToSet);
+            return networkDefaultGateway.IPv6Address?.Contains(addressToSet) == true;
         }
     }
 }

@@ -75,6 +75,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
 				catch (Exception e)
 				{
 					s_logger.Warning?.Trace($"Exception {e.GetType()} while trying to delete motion rules", e);
+					throw;
 				}
 				ct.ThrowIfCancellationRequested();
 			}
@@ -106,6 +107,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
 				catch (Exception e)
 				{
 					s_logger.Warning?.Trace($"Exception {e.GetType()} while trying to modify motion rules", e);
+					throw;
 				}
 				ct.ThrowIfCancellationRequested();
 			}
@@ -137,6 +139,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
 				catch (Exception e)
 				{
 					s_logger.Warning?.Trace($"Exception {e.GetType()} while trying to add motion rules", e);
+					throw;
 				}
 				ct.ThrowIfCancellationRequested();
 			}

@@ -6,6 +6,7 @@ using System.Xml;
 using Lantedor.DeviceIntegration.Drivers.Common;
 using Lantedor.DeviceIntegration.Drivers.Common.Features;
 using Lantedor.DeviceIntegration.Protocol.Common;
+using Lantedor.DeviceIntegration.Protocol.Common.Exception;
 using Lantedor.DeviceIntegration.Protocol.Onvif;
 using Lantedor.DeviceIntegration.Protocol.Onvif.Rules;
 using Lantedor.DeviceIntegration.Protocol.Onvif.ServiceReference.Analytics;
@@ -81,6 +82,23 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
 
             Assert.Equal("DeleteRules", camera.Requests.Last());
             Assert.Empty(rules);
+        }
+
+        [Theory]
+        [InlineData("DeleteRules")]
+        [InlineData("ModifyRules")]
+        [InlineData("CreateRules")]
+        public async Task FailsWhenTheCameraRefusesARuleChange(string failingRequest)
+        {
+            var (camera, parameters) = NewMotionCamera();
+            camera.AnalyticsConfigurations["analytics1"].Rules.Add(Rule("OldRule", 0.5f, 0, 0, 10, 0, 10, 10));
+            camera.AnalyticsConfigurations["analytics1"].Rules.Add(Rule("LantedorMotionRule1", 0.5f, 0, 0, 100, 0, 100, 100));
+            camera.FailingRequests.Add(failingRequest);
+            using IFeatureFactory factory = Harness.Connect(parameters, isMedia2Allowed: true);
+            IMotionDetectionConfigurator configurator = await factory.Create<IMotionDetectionConfigurator>(s_source);
+
+            await Assert.ThrowsAsync<NetworkException>(() => configurator.ConfigureAsync(new MotionDetectionConfiguration(true, new[] { Zone(1, 40f, 20, 20, 400, 20, 400, 300), Zone(2, 75f, 500, 500, 900, 500, 700, 800) }), CancellationToken.None));
+            Assert.Equal(failingRequest, camera.Requests.Last());
         }
 
         [Theory]
