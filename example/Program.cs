@@ -87,35 +87,35 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Example
             var ptz = new PtzIdentity(videoSource, new PtzNodeToken("node1"), new PtzConfigurationToken("ptz1"), new MediaProfileToken("profile1"));
             var recording = new RecordingIdentity(device, new RecordingToken("recording1"));
 
-            Console.WriteLine($"J4  media service version: {await (await factory.CreateAsync<IMediaServiceVersionInquirer>(s_none)).InquireAsync(s_none)}");
+            Console.WriteLine($"media service version: {await (await factory.CreateAsync<IMediaServiceVersionInquirer>(s_none)).InquireAsync(s_none)}");
 
             var liveUri = await factory.CreateAsync<IStreamUriInquirer>(videoProfile, s_none);
-            Console.WriteLine($"J5  live stream over TCP: {await liveUri.InquireAsync(new StreamParameters(ConnectionType.Tcp), s_none)}");
-            Console.WriteLine($"J5  live stream over secure streaming: {await liveUri.InquireAsync(new StreamParameters(ConnectionType.LantedorUnreliableTcp), s_none)}");
+            Console.WriteLine($"live stream over TCP: {await liveUri.InquireAsync(new StreamParameters(ConnectionType.Tcp), s_none)}");
+            Console.WriteLine($"live stream over secure streaming: {await liveUri.InquireAsync(new StreamParameters(ConnectionType.LantedorUnreliableTcp), s_none)}");
 
             var playbackUri = await factory.CreateAsync<IStreamUriInquirer>(recording, s_none);
-            Console.WriteLine($"J6  playback stream over RTSP: {await playbackUri.InquireAsync(new StreamParameters(ConnectionType.Rtsp), s_none)}");
+            Console.WriteLine($"playback stream over RTSP: {await playbackUri.InquireAsync(new StreamParameters(ConnectionType.Rtsp), s_none)}");
 
             var metadata = await (await factory.CreateAsync<IMetadataStreamingCapabilitiesInquirer>(metadataProfile, s_none)).InquireAsync(s_none);
-            Console.WriteLine($"J7  metadata streaming over: {string.Join(", ", metadata.SupportedConnectionTypes)}");
+            Console.WriteLine($"metadata streaming over: {string.Join(", ", metadata.SupportedConnectionTypes)}");
 
             var patterns = await (await factory.CreateAsync<IPatternCapabilitiesInquirer>(ptz, s_none)).InquireAsync(s_none);
-            Console.WriteLine($"J8  PTZ patterns: {patterns.NumberOfPatterns}");
+            Console.WriteLine($"PTZ patterns: {patterns.NumberOfPatterns}");
 
             var executor = await factory.CreateAsync<IPatternExecutor>(ptz, s_none);
             var pattern = new Pattern(3);
             await executor.StartRecordingAsync(pattern, s_none);
             await executor.StopRecordingAsync(pattern, s_none);
             await executor.RunAsync(pattern, s_none);
-            Console.WriteLine($"J9  pattern 3 recorded and running: {camera.Patterns["profile1"].Running == 3}");
+            Console.WriteLine($"pattern 3 recorded and running: {camera.Patterns["profile1"].Running == 3}");
             await executor.ClearAsync(pattern, s_none);
-            Console.WriteLine($"J9  pattern 3 cleared: {!camera.Patterns["profile1"].Recorded.Contains(3)}");
+            Console.WriteLine($"pattern 3 cleared: {!camera.Patterns["profile1"].Recorded.Contains(3)}");
 
             var motion = await (await factory.CreateAsync<IMotionDetectionCapabilitiesInquirer>(videoSource, s_none)).InquireAsync(s_none);
-            Console.WriteLine($"J10 motion detection: supported {motion.IsSupported}, {motion.MaximumNumberOfMotionZones} zones at most, {motion.MotionZoneCapabilities.MaximumWidth}x{motion.MotionZoneCapabilities.MaximumHeight}");
+            Console.WriteLine($"motion detection: supported {motion.IsSupported}, {motion.MaximumNumberOfMotionZones} zones at most, {motion.MotionZoneCapabilities.MaximumWidth}x{motion.MotionZoneCapabilities.MaximumHeight}");
 
             var acquirer = await factory.CreateAsync<IMotionDetectionAcquirer>(videoSource, s_none);
-            Console.WriteLine($"J11 motion detection read: {await acquirer.AcquireAsync(s_none)}");
+            Console.WriteLine($"motion detection read: {await acquirer.AcquireAsync(s_none)}");
 
             var zones = new[]
             {
@@ -123,20 +123,20 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Example
                 new MotionZoneConfiguration(1, new[] { new Point(800, 600), new Point(1200, 600), new Point(1200, 900), new Point(800, 900) }, new Percentage(40)),
             };
             await (await factory.CreateAsync<IMotionDetectionConfigurator>(videoSource, s_none)).ConfigureAsync(new MotionDetectionConfiguration(true, zones), s_none);
-            Console.WriteLine($"J12 motion detection configured, read back: {await acquirer.AcquireAsync(s_none)}");
+            Console.WriteLine($"motion detection configured, read back: {await acquirer.AcquireAsync(s_none)}");
 
             var timeServers = new TimeServerConfiguration(TimeServerProtocol.Ntp, new[] { "time.localhost" }, false, 2);
             await (await factory.CreateAsync<ITimeServerConfigurator>(s_none)).ConfigureAsync(timeServers, s_none);
-            Console.WriteLine($"J13 camera NTP servers: {string.Join(", ", camera.NtpManual.Select(host => host.ToString()))}; clock: {camera.DateTimeType}");
+            Console.WriteLine($"camera NTP servers: {string.Join(", ", camera.NtpManual.Select(host => host.ToString()))}; clock: {camera.DateTimeType}");
 
             DateTime yesterday = DateTime.UtcNow.Date.AddDays(-1);
             var sequences = await (await factory.CreateAsync<IRecordingSequenceInquirer>(videoSource, s_none)).InquireAsync(yesterday, yesterday.AddDays(1), s_none);
             foreach (Sequence sequence in sequences)
             {
-                Console.WriteLine($"J14 recorded sequence: {sequence.FileName}");
+                Console.WriteLine($"recorded sequence: {sequence.FileName}");
             }
 
-            Console.WriteLine($"J16 authentication scheme: {await (await factory.CreateAsync<IAuthenticationSchemeAcquirer>(s_none)).AcquireAsync(s_none)}");
+            Console.WriteLine($"authentication scheme: {await (await factory.CreateAsync<IAuthenticationSchemeAcquirer>(s_none)).AcquireAsync(s_none)}");
         }
 
         private static async Task ConfigureGatewayAsync(StandInCamera camera)
@@ -145,7 +145,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif.Example
             var configurator = new NetworkConfigurator(Guid.NewGuid(), protocol.Create(new ConnectionParameters(Address)));
             await configurator.ConfigureGatewayAsync(true, "127.0.0.254");
             configurator.Dispose();
-            Console.WriteLine($"J15 camera gateways: IPv4 {string.Join(", ", camera.Ipv4Gateways)}; IPv6 {string.Join(", ", camera.Ipv6Gateways)}");
+            Console.WriteLine($"camera gateways: IPv4 {string.Join(", ", camera.Ipv4Gateways)}; IPv6 {string.Join(", ", camera.Ipv6Gateways)}");
         }
     }
 }

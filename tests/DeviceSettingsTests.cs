@@ -13,7 +13,7 @@ using Xunit;
 namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
 {
     /// <summary>
-    /// Jobs J13, J15 and J16: time servers, default gateway and authentication scheme of a device.
+    /// Time servers, default gateway and authentication scheme of a device.
     /// </summary>
     public class DeviceSettingsTests
     {

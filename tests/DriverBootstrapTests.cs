@@ -11,7 +11,7 @@ using Xunit;
 namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
 {
     /// <summary>
-    /// Jobs J1 to J4: loading the driver, connecting a device, and the features every connection has.
+    /// Loading the driver, connecting a device, and the features every connection has.
     /// </summary>
     public class DriverBootstrapTests
     {

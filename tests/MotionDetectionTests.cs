@@ -18,7 +18,7 @@ using OnvifVector = Lantedor.DeviceIntegration.Protocol.Onvif.Rules.Vector;
 namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
 {
     /// <summary>
-    /// Jobs J10 to J12: motion detection capabilities, reading and configuring, on a video source.
+    /// Motion detection capabilities, reading and configuring, on a video source.
     /// </summary>
     public class MotionDetectionTests
     {

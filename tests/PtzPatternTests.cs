@@ -10,7 +10,7 @@ using Xunit;
 namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
 {
     /// <summary>
-    /// Jobs J8 and J9: the PTZ patterns of one media profile.
+    /// The PTZ patterns of one media profile.
     /// </summary>
     public class PtzPatternTests
     {

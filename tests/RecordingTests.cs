@@ -18,7 +18,7 @@ using Xunit;
 namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
 {
     /// <summary>
-    /// Jobs J6 and J14: the playback address of a recording, and the recorded sequences of a video source.
+    /// The playback address of a recording, and the recorded sequences of a video source.
     /// </summary>
     public class RecordingTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 namespace Lantedor.DeviceIntegration.Drivers.Onvif.Tests
 {
     /// <summary>
-    /// Jobs J5 and J7: live stream URIs and metadata streaming capabilities, over Media1 and Media2.
+    /// Live stream URIs and metadata streaming capabilities, over Media1 and Media2.
     /// </summary>
     public class StreamingTests
     {
