@@ -38,9 +38,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
             }
             try
             {
-                return await ExecuteAcquireAsync(ct).ConfigureAwait(continueOnCapturedContext: false);
+                return await ExecuteAcquireAsync(ct).ConfigureAwait(false);
             }
-            catch (Exception ex) when (!(ex is DriverException) && !(ex is ProtocolException) && !(ex is Lantedor.DeviceIntegration.Protocol.Common.Exception.NetworkException) && !(ex is OperationCanceledException))
+            catch (Exception ex) when (!(ex is DriverException) && !(ex is ProtocolException) && !(ex is NetworkException) && !(ex is OperationCanceledException))
             {
                 throw new DriverException("An unhandled exception occurred.", ex);
             }
@@ -48,19 +48,19 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
 
         private async Task<MotionDetectionConfiguration> ExecuteAcquireAsync(CancellationToken ct)
         {
-            using IRuleEnginePortClient client = await m_clientFactory.CreateAsync<IRuleEnginePortClient>().ConfigureAwait(continueOnCapturedContext: false);
+            using IRuleEnginePortClient client = await m_clientFactory.CreateAsync<IRuleEnginePortClient>().ConfigureAwait(false);
             ct.ThrowIfCancellationRequested();
-            Config[] rules = await client.GetRulesAsync(((ReferenceToken)m_videoSourceIdentity.VideoAnalyticsConfigurationToken).Token).ConfigureAwait(continueOnCapturedContext: false);
+            Config[] rules = await client.GetRulesAsync(m_videoSourceIdentity.VideoAnalyticsConfigurationToken.Token).ConfigureAwait(false);
             ct.ThrowIfCancellationRequested();
             // Rules of other kinds on the same analytics configuration are ignored; only motion
             // rules become zones.
-            IEnumerable<Config> source = rules.Where((Config c) => MotionRuleConverter.IsMotionRule(c));
-            List<MotionRule> list = new List<MotionRule>();
-            foreach (Config rule in source)
+            IEnumerable<Config> motionRuleConfigs = rules.Where(c => MotionRuleConverter.IsMotionRule(c));
+            List<MotionRule> motionRules = new List<MotionRule>();
+            foreach (Config rule in motionRuleConfigs)
             {
                 try
                 {
-                    list.Add(MotionRuleConverter.ToMotionRule(rule));
+                    motionRules.Add(MotionRuleConverter.ToMotionRule(rule));
                 }
                 catch (ArgumentNullException exception)
                 {
@@ -69,10 +69,10 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
             }
             // Zone indexes come from positions after skipping, so they stay contiguous from 0 even
             // when a rule was dropped.
-            List<MotionZoneConfiguration> list2 = list.Select((MotionRule c, int i) => MotionRuleConverter.ToConfig(c, i)).ToList();
+            List<MotionZoneConfiguration> motionZones = motionRules.Select((c, i) => MotionRuleConverter.ToConfig(c, i)).ToList();
             // Detection counts as enabled only when at least one zone was read; a device with no
             // motion rules reports disabled.
-            MotionDetectionConfiguration motionDetectionConfiguration = new MotionDetectionConfiguration(list2.Any(), list2);
+            MotionDetectionConfiguration motionDetectionConfiguration = new MotionDetectionConfiguration(motionZones.Any(), motionZones);
             s_logger.Verbose?.Trace("Motion configuration", motionDetectionConfiguration);
             return motionDetectionConfiguration;
         }

@@ -39,9 +39,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
             Guard.ArgumentNotNull(m_videoSourceIdentity.VideoAnalyticsConfigurationToken, "VideoAnalyticsConfigurationToken");
             Guard.ArgumentNotNull(configuration, "configuration");
             s_logger.Info?.Trace($"Configuring motion detection. IsEnabled={configuration.IsEnabled}", configuration);
-            IReadOnlyCollection<MotionRule> readOnlyCollection = await GetCurrentRulesAsync(ct).ConfigureAwait(continueOnCapturedContext: false);
+            IReadOnlyCollection<MotionRule> currentRules = await GetCurrentRulesAsync(ct).ConfigureAwait(false);
             IReadOnlyCollection<MotionRule> wantedRules = GetWantedRules(configuration);
-            await m_rulesConfigurator.ConfigureAsync(readOnlyCollection, wantedRules, m_videoSourceIdentity.VideoAnalyticsConfigurationToken, ct).ConfigureAwait(continueOnCapturedContext: false);
+            await m_rulesConfigurator.ConfigureAsync(currentRules, wantedRules, m_videoSourceIdentity.VideoAnalyticsConfigurationToken, ct).ConfigureAwait(false);
         }
 
         private IReadOnlyCollection<MotionRule> GetWantedRules(MotionDetectionConfiguration configuration)
@@ -58,14 +58,14 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
 
         private async Task<IReadOnlyCollection<MotionRule>> GetCurrentRulesAsync(CancellationToken ct)
         {
-            using IRuleEnginePortClient client = await m_clientFactory.CreateAsync<IRuleEnginePortClient>().ConfigureAwait(continueOnCapturedContext: false);
+            using IRuleEnginePortClient client = await m_clientFactory.CreateAsync<IRuleEnginePortClient>().ConfigureAwait(false);
             ct.ThrowIfCancellationRequested();
-            Config[] array = await client.GetRulesAsync(((ReferenceToken)m_videoSourceIdentity.VideoAnalyticsConfigurationToken).Token).ConfigureAwait(continueOnCapturedContext: false);
+            Config[] rules = await client.GetRulesAsync(m_videoSourceIdentity.VideoAnalyticsConfigurationToken.Token).ConfigureAwait(false);
             ct.ThrowIfCancellationRequested();
-            s_logger.Info?.Trace("Received current rules from device", array);
+            s_logger.Info?.Trace("Received current rules from device", rules);
             // Unlike the acquirer, a malformed motion rule is not skipped here; a conversion
             // exception fails the whole configure call.
-            return array.Where((Config rule) => MotionRuleConverter.IsMotionRule(rule)).Select((Config rule) => MotionRuleConverter.ToMotionRule(rule)).ToList();
+            return rules.Where(rule => MotionRuleConverter.IsMotionRule(rule)).Select(rule => MotionRuleConverter.ToMotionRule(rule)).ToList();
         }
     }
 }

@@ -62,7 +62,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
         private static void ThrowIfInvalidPolygon(IReadOnlyList<Vector> polygon)
         {
             // A polygon needs at least 3 vertices; fewer throws InvalidParameterException.
-            if (polygon.Count < 3 || polygon.Any((Vector vector) => false))
+            if (polygon.Count < 3)
             {
                 throw new InvalidParameterException($"Invalid polygon. Vector count: {polygon.Count}");
             }

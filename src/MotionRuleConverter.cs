@@ -75,7 +75,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
 			var isArmed = !motionRegionConfig.ArmedSpecified || motionRegionConfig.Armed;
 			// Sensitivity is read without checking SensitivitySpecified, so an absent value
 			// becomes zero here.
-			return new MotionRule(analyticsConfig.Name, isArmed, new Common.NormalizedValue(motionRegionConfig.Sensitivity, 0.0005f), points.ToList());
+			return new MotionRule(analyticsConfig.Name, isArmed, new Common.NormalizedValue(motionRegionConfig.Sensitivity, MotionRule.SensitivityEpsilon), points.ToList());
 		}
 
 		/// <summary>
