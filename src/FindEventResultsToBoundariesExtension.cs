@@ -18,17 +18,17 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
         {
             var sequenceBoundaries = new List<SequenceBoundary>();
 
-            var usableFindRecordingResultList = findEventResults
+            var usableFindEventResults = findEventResults
                 ?.Where(findEvent => findEvent != null)
                 .ToList()
                 ?? new List<FindEventResult>();
 
-            if (usableFindRecordingResultList.Count == 0)
+            if (usableFindEventResults.Count == 0)
             {
                 return sequenceBoundaries;
             }
 
-            foreach (var findEventResult in usableFindRecordingResultList)
+            foreach (var findEventResult in usableFindEventResults)
             {
                 try
                 {

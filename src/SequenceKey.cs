@@ -51,7 +51,7 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
         {
             unchecked
             {
-                return (((object)RecordingToken)?.GetHashCode() ?? 0) * 397 ^ (((object)RecordingToken)?.GetHashCode() ?? 0);
+                return (RecordingToken?.GetHashCode() ?? 0) * 397 ^ (RecordingToken?.GetHashCode() ?? 0);
             }
         }
     }

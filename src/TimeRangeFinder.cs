@@ -39,9 +39,9 @@ namespace Lantedor.DeviceIntegration.Drivers.Onvif
             {
                 // Both ranges are compared in UTC, so a target given in local time lines up with
                 // the device summary, which BuildTimeRange also converts to UTC.
-                var localTargetTimeRange = new TimeRange(targetTimeRange.Start.ToUniversalTime(), targetTimeRange.End.ToUniversalTime());
+                var utcTargetTimeRange = new TimeRange(targetTimeRange.Start.ToUniversalTime(), targetTimeRange.End.ToUniversalTime());
 
-                realTimeRange = ComputeRealTimeRange(localTargetTimeRange, availableTimeRangeOnDevice);
+                realTimeRange = ComputeRealTimeRange(utcTargetTimeRange, availableTimeRangeOnDevice);
             }
 
 
